@@ -28,6 +28,7 @@ public class TestUpdate : MonoBehaviour   {
     public static string modelJsonURL = string.Empty;
     public static string modelURL = string.Empty;
     public static string CarveUrl = string.Empty;
+    public string versionJsonURL = "https://updates.example/Jewelry3D/V2.0.1/android/client/Version.json";
     void Awake()
     {
         assetNameList_old=new List<string>();
@@ -59,7 +60,7 @@ public class TestUpdate : MonoBehaviour   {
     }
     public void OnButton1Click()
     {
-        StartCoroutine(LoadAsset("https://updates.example/Jewelry3D/V2.0.1/android/client/Version.json", filepath_new, "Version.json", OnLoadVerJsonFinish));
+        StartCoroutine(LoadAsset(versionJsonURL, filepath_new, "Version.json", OnLoadVerJsonFinish));
 
     }
     void OnLoadVerJsonFinish()
@@ -154,6 +155,7 @@ public class TestUpdate : MonoBehaviour   {
         yield return w;
         if (w.error != null)
         {
+            Debug.LogError(w.error);
         }
         if (w.isDone)
         {
@@ -310,7 +312,7 @@ public class TestUpdate : MonoBehaviour   {
     }
     public void CopyFileForAndroid(string sPath, string dPath)
     {
-        if (!Directory.Exists(dPath))
+        if (!File.Exists(dPath))
         {
             StartCoroutine(LoadAssets(sPath, dPath, OnCopyFinished)) ;
             
@@ -408,9 +410,9 @@ public class TestUpdate : MonoBehaviour   {
         bool flag = false;
         try
         {
-            if (Directory.Exists(path) && File.Exists(path + "\\" + filesName))
+            if (Directory.Exists(path) && File.Exists(path + "/" + filesName))
             {
-                File.Delete(path + "\\" + filesName);
+                File.Delete(path + "/" + filesName);
                 
                 flag = true;
 
