@@ -57,8 +57,9 @@ public class TextureConverterRT : MonoBehaviour
         {
             float time = Time.realtimeSinceStartup;
             // Normal and opacity maps from the last combine are destroyed before new ones are
-            // made; the list itself is never cleared.
+            // made, and the list is cleared.
             tempTexs.ForEach(x => { Destroy(x); });
+            tempTexs.Clear();
             
             var res = TextureCombine(_width, _height, _textures, _align, _division);
             rawImgComp.texture = res;
@@ -153,11 +154,12 @@ public class TextureConverterRT : MonoBehaviour
             }
         }
 
-        // Rows 0 and 1 are set to the flat value 0.5; the last n rows keep the source colour.
+        // The first and last rows are set to the flat value 0.5; row 1 and the second-to-last row
+        // keep the source colour.
         for (int x = 0; x < dirX; x++)
         {
             c[x].r = c[x].g = 0.5f;
-            c[dirX + x].r = c[dirX + x].g = 0.5f;
+            c[(dirY - 1) * dirX + x].r = c[(dirY - 1) * dirX + x].g = 0.5f;
 
         }
 
