@@ -41,20 +41,20 @@ public class UnZipFloClass
                     continue;
                 }
                 //创建压缩文件中的文件夹目录
-                if (dir != " ")
+                if (dir != "")
                 {
+                    path = fileDir + "/" + dir;  //在指定的目录中创建该目录
                     if (!Directory.Exists(fileDir + "/" + dir))
                     {
-                        path = fileDir + "/" + dir;  //在指定的目录中创建该目录
                         Directory.CreateDirectory(path);
                     }
                 }
-                else if (dir == " " && fileName != String.Empty)  //在根目录中的文件
+                else if (dir == "" && fileName != String.Empty)  //在根目录中的文件
                 {
                     path = fileDir;
                     rootFile = fileName;
                 }
-                else if (dir != " " && fileName != String.Empty)  //根目录下的文件夹下的文件
+                else if (dir != "" && fileName != String.Empty)  //根目录下的文件夹下的文件
                 {
                     if (dir.IndexOf("/") > 0)   //在根目录下的文件夹下再建文件夹
                     {
