@@ -28,7 +28,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Space, T, C
+        Space, T, C
     }
 
     public static class Input
