@@ -35,7 +35,7 @@ namespace UnityEngine
 
         public static void print(object message)
         {
-            Console.WriteLine(message);
+            Debug.Log(message);
         }
     }
 
