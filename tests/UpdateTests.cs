@@ -65,10 +65,12 @@ public class UpdateTests
         {
             File.WriteAllText(f, "local");
         }
+        File.WriteAllText(data + "/asset/new/AssetsVersion.json", "local");
         UnityEngine.Object.Destroy(Start(data, Serve(srv, "two.json")));
 
         Assert.Equal("file://" + srv + "two.json", TestUpdate.modelJsonURL);
         Assert.Equal(new[] { "local", "local", "local" }, Array.ConvertAll(assets, File.ReadAllText));
+        Assert.Equal("local", File.ReadAllText(data + "/asset/new/AssetsVersion.json"));
     }
 
     [Fact]
