@@ -24,6 +24,7 @@ public class TestUpdate : MonoBehaviour   {
     private static List<string> assetHashList_old;
     private static List<string> assetHashList_new;
     public static TestUpdate _instance;
+    private int assetLoading = 0;
 
     public static string modelJsonURL = string.Empty;
     public static string modelURL = string.Empty;
@@ -132,21 +133,30 @@ public class TestUpdate : MonoBehaviour   {
             {
                 string url = new_ShaderUrl;
                 string name = assetDifList[i].Split('/')[1];
-                StartCoroutine(LoadAsset2(url, Application.persistentDataPath + "/asset" + "/shaderJson", name));
+                assetLoading++;
+                StartCoroutine(LoadAsset2(url, Application.persistentDataPath + "/asset" + "/shaderJson", name, OnAssetLoaded));
             }
             if (assetDifList[i].Split('_')[0] == "back")
             {
                 string url = new_BackUrl;
                 string name = assetDifList[i].Split('/')[1];
                 Debug.Log(name);
-                StartCoroutine(LoadAsset2(url, Application.persistentDataPath + "/asset" + "/back", name));
+                assetLoading++;
+                StartCoroutine(LoadAsset2(url, Application.persistentDataPath + "/asset" + "/back", name, OnAssetLoaded));
             }
 
-            if (i == assetDifList.Count - 1)
-            {
-                CopyFolder(filepath_new, filepath_old);
-            }
-
+        }
+        if (assetLoading == 0)
+        {
+            CopyFolder(filepath_new, filepath_old);
+        }
+    }
+    void OnAssetLoaded()
+    {
+        assetLoading--;
+        if (assetLoading == 0)
+        {
+            CopyFolder(filepath_new, filepath_old);
         }
     }
     IEnumerator LoadAsset(string url, string path, string name, Action fun)
@@ -156,6 +166,7 @@ public class TestUpdate : MonoBehaviour   {
         if (w.error != null)
         {
             Debug.LogError(w.error);
+            yield break;
         }
         if (w.isDone)
         {
@@ -166,7 +177,7 @@ public class TestUpdate : MonoBehaviour   {
             fun();
         }
     }
-    IEnumerator LoadAsset2(string url, string path, string name)
+    IEnumerator LoadAsset2(string url, string path, string name, Action fun = null)
     {
         if (!IsInsideFolder(path, name))
         {
@@ -174,6 +185,11 @@ public class TestUpdate : MonoBehaviour   {
         }
         WWW w = new WWW(url + name);
         yield return w;
+        if (w.error != null)
+        {
+            Debug.LogError(w.error);
+            yield break;
+        }
 
         if (w.isDone)
         {
@@ -181,6 +197,7 @@ public class TestUpdate : MonoBehaviour   {
             int length = model.Length;
             CreateFolder(path);
             CreateassetbundleFile(path, name, model, length);
+            fun?.Invoke();
         }
     }
     
@@ -334,7 +351,7 @@ public class TestUpdate : MonoBehaviour   {
             yield return 0;
         }
         byte[] bytes = www.bytes;
-        FileStream fs = System.IO.File.Open(dPath, FileMode.OpenOrCreate);
+        FileStream fs = System.IO.File.Open(dPath, FileMode.Create);
         fs.Write(bytes, 0, bytes.Length);
         fs.Close();
         UnZipFloClass.unZipFile(Application.persistentDataPath + "/AssetForAndroid.zip", Application.persistentDataPath);
@@ -354,10 +371,10 @@ public class TestUpdate : MonoBehaviour   {
 
         string line = sr.ReadToEnd();
 
-        JsonData key = JsonMapper.ToObject(line);
-
         sr.Close();
         sr.Dispose();
+
+        JsonData key = JsonMapper.ToObject(line);
 
         return key;
     }

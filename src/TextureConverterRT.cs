@@ -56,12 +56,13 @@ public class TextureConverterRT : MonoBehaviour
         if (Input.GetKeyDown(ckey) )
         {
             float time = Time.realtimeSinceStartup;
-            // Normal and opacity maps from the last combine are destroyed before new ones are
-            // made, and the list is cleared.
+            // The combined texture and the normal and opacity maps from the last combine are
+            // destroyed before new ones are made, and the list is cleared.
             tempTexs.ForEach(x => { Destroy(x); });
             tempTexs.Clear();
             
             var res = TextureCombine(_width, _height, _textures, _align, _division);
+            tempTexs.Add(res);
             rawImgComp.texture = res;
 
             var tt = NormalMap(res);

@@ -20,7 +20,7 @@ public class UnZipFloClass
         try
         {
             //读取压缩文件(zip文件)，准备解压缩
-            ZipInputStream s = new ZipInputStream(File.OpenRead(TargetFile.Trim()));
+            using ZipInputStream s = new ZipInputStream(File.OpenRead(TargetFile.Trim()));
             ZipEntry theEntry;
             string path = fileDir;
             string rootDir = " ";
@@ -76,7 +76,7 @@ public class UnZipFloClass
                         continue;
                     }
                     //解压压缩文件中的文件
-                    FileStream fs = File.Create(path + "/" + fileName);
+                    using FileStream fs = File.Create(path + "/" + fileName);
                     int size = 2048;
                     byte[] data = new byte[2048];
                     // Copies the entry in 2048-byte chunks until Read returns 0 at the end of this

@@ -74,6 +74,30 @@ public class UpdateTests
     }
 
     [Fact]
+    public void FailedFetchesKeepTheFilesAndTheUpdateIsRetried()
+    {
+        string root = Temp(), srv = root + "/srv/", data = root + "/data";
+        Directory.CreateDirectory(data);
+        string url = Serve(srv, "one.json");
+        File.Delete(srv + "back/studio.png");
+        UnityEngine.Object.Destroy(Start(data, url));
+
+        Assert.NotEmpty(File.ReadAllBytes(data + "/asset/back/studio.png"));
+        Assert.NotEqual(File.ReadAllText(srv + "Version.json"), File.ReadAllText(data + "/asset/old/Version.json"));
+        UnityEngine.Object.Destroy(Start(data, url + ".missing"));
+        Assert.Equal(File.ReadAllText(srv + "Version.json"), File.ReadAllText(data + "/asset/new/Version.json"));
+
+        File.WriteAllText(srv + "back/studio.png", "server");
+        UnityEngine.Object.Destroy(Start(data, url));
+        Assert.Equal("server", File.ReadAllText(data + "/asset/back/studio.png"));
+        Assert.Equal(File.ReadAllText(srv + "Version.json"), File.ReadAllText(data + "/asset/old/Version.json"));
+
+        File.WriteAllText(srv + "Version.json", File.ReadAllText(srv + "Version.json").Replace("\"2.0\"", "\"3.0\""));
+        UnityEngine.Object.Destroy(Start(data, url));
+        Assert.Equal(File.ReadAllText(srv + "Version.json"), File.ReadAllText(data + "/asset/old/Version.json"));
+    }
+
+    [Fact]
     public void UpMatAssetFetchesOneShaderFileAndNothingOutsideItsFolder()
     {
         string root = Temp(), srv = root + "/srv/", data = root + "/data";
