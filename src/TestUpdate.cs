@@ -38,14 +38,14 @@ public class TestUpdate : MonoBehaviour   {
         assetDifList = new List<string>();
         assetHashList_old= new List<string>();
         assetHashList_new= new List<string>();
-        fun01();
+        Init();
         _instance=this;
     }
 
     /// <summary>
     /// 參數設定
     /// </summary>
-    private void fun01()
+    private void Init()
     {
         filepath_new = Application.persistentDataPath + "/asset" + "/new";
         filepath_old = Application.persistentDataPath + "/asset" + "/old";
