@@ -215,9 +215,8 @@ public class TestUpdate : MonoBehaviour   {
     void CreateassetbundleFile(string path, string name, byte[] info, int length)
     {
         DeleteFile(path, name);
-        Stream sw = null;
         FileInfo file = new System.IO.FileInfo(path + "//" + name);
-        sw = file.Create();
+        Stream sw = file.Create();
         sw.Write(info, 0, length);
         sw.Close();
         sw.Dispose();
@@ -231,9 +230,7 @@ public class TestUpdate : MonoBehaviour   {
         List<string> list = new List<string>();
         for (int i = 0; i < jd.Count; i++)
         {
-            string nameStr = string.Empty;
-            nameStr = jd[i][readName].ToString();
-            list.Add(nameStr);
+            list.Add(jd[i][readName].ToString());
         }
         return list;
     }
@@ -246,9 +243,7 @@ public class TestUpdate : MonoBehaviour   {
             {
                 if (jd[j]["name"].ToString() == list[i])
                 {
-                    string hashStr = string.Empty;
-                    hashStr = jd[j]["hash"].ToString();
-                    list2.Add(hashStr);
+                    list2.Add(jd[j]["hash"].ToString());
                 }
             }
 
@@ -276,7 +271,6 @@ public class TestUpdate : MonoBehaviour   {
                 FileStream fs = System.IO.File.Open(dPath + "/" + fl.Name, FileMode.Open);
                 fs.Close();
             }
-                DirectoryInfo targetDir = new DirectoryInfo(dPath);
             DirectoryInfo[] diInfo = sourceDir.GetDirectories();
                 foreach (DirectoryInfo fi in diInfo)
                 {
@@ -312,7 +306,6 @@ public class TestUpdate : MonoBehaviour   {
             {
                 fl.CopyTo(dPath + "/" + fl.Name, true);
             }
-            DirectoryInfo targetDir = new DirectoryInfo(dPath);
             DirectoryInfo[] diInfo = sourceDir.GetDirectories();
             foreach (DirectoryInfo fi in diInfo)
             {
@@ -381,12 +374,11 @@ public class TestUpdate : MonoBehaviour   {
 
     public string CreateFolder(string path) {
 
-        string folderPath = path;
-        if (!Directory.Exists(folderPath))
+        if (!Directory.Exists(path))
         {
-            Directory.CreateDirectory(folderPath);
+            Directory.CreateDirectory(path);
         };
-        return folderPath;
+        return path;
     }
     public void CreateFile(string path, string name, string info)
     {
