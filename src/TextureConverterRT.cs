@@ -39,10 +39,9 @@ public class TextureConverterRT : MonoBehaviour
     {
         if (Input.GetKeyDown(key)){
           
-            var texture = LoadNormalMap(this.path);
-            tex = texture;
+            tex = LoadNormalMap(this.path);
             
-            mat.SetTexture("_NormalGA", texture);
+            mat.SetTexture("_NormalGA", tex);
         }
 
         if (Input.GetKeyDown(tKey))
@@ -65,8 +64,7 @@ public class TextureConverterRT : MonoBehaviour
             tempTexs.Add(res);
             rawImgComp.texture = res;
 
-            var tt = NormalMap(res);
-            tempTexs.Add(tt);
+            tempTexs.Add(NormalMap(res));
             mat.SetTexture("_NormalGA", tempTexs[tempTexs.Count-1]);
 
             tempTexs.Add(TransparentMap(res));
@@ -207,13 +205,12 @@ public class TextureConverterRT : MonoBehaviour
         List<Texture2D> tempTexs = new List<Texture2D>();
 
         // Equal-division modes use at most division images; extra ones are dropped.
-        if ((int)align > 2 && scaledTexs.Count > division)
+        if (align > TexAlignment.Right && scaledTexs.Count > division)
         {
             scaledTexs.RemoveRange(division, scaledTexs.Count - division);
         }
 
         float resWidth = 0;
-        float temp = 0;
         int lineHeight = height;
 
         int combineWidth = 0;
@@ -229,9 +226,8 @@ public class TextureConverterRT : MonoBehaviour
         // lineHeight 75.
         if (resWidth > width)
         {
-            temp = (float)height * width / resWidth;
+            lineHeight = Mathf.FloorToInt((float)height * width / resWidth);
             resWidth = width;
-            lineHeight = Mathf.FloorToInt(temp);
 
         }
 
@@ -256,7 +252,7 @@ public class TextureConverterRT : MonoBehaviour
 
         Color32[] combineColors = new Color32[width * height];
         Color32 makingColor = new Color32(0, 0, 0, 255);
-        Color32 clearColor = (Color32)Color.white;
+        Color32 clearColor = Color.white;
 
         for (int i = 0; i < combineColors.Length; i++)
         {
