@@ -78,7 +78,7 @@ public class UnZipFloClass
                     //解压压缩文件中的文件
                     using FileStream fs = File.Create(path + "/" + fileName);
                     int size = 2048;
-                    byte[] data = new byte[2048];
+                    byte[] data = new byte[size];
                     // Copies the entry in 2048-byte chunks until Read returns 0 at the end of this
                     // entry.
                     while (true)
